@@ -867,7 +867,7 @@ namespace FsMovMapServer2
 					if (commaIndex > -1) {
 						wpPos[cnt] = wpPos[cnt].Substring(commaIndex + 2);
 						var latSpaceIndex = wpPos[cnt].IndexOf(" ");
-						double tmpVal = double.Parse(wpPos[cnt].Substring(0, latSpaceIndex - 1), CultureInfo.InvariantCulture);
+						double tmpVal = double.Parse(wpPos[cnt].Substring(0, latSpaceIndex - 1), CultureInfo.InvariantCulture) * -1;
 						fplData = fplData + tmpVal.ToString("F07", new CultureInfo("en-US", false)) + ";";
 					}
 
@@ -1570,7 +1570,7 @@ namespace FsMovMapServer2
 				}
 
 				if (Operators.CompareString(sData, "", false) > 0) {
-					sData = "[DD{" + Strings.Mid(sData, 1, sData.Length - 2) + "}]";
+					sData = "[DD{" + Strings.Mid(sData, 1, sData.Length - 1) + "}]";
 					sendMessage(sData, 99);
 				} else {
 					sData = "[DD{_zero_}]";
