@@ -1,6 +1,5 @@
 using System;
 using System.Configuration;
-using System.Diagnostics;
 using Microsoft.VisualBasic.ApplicationServices;
 using Microsoft.VisualBasic.Devices;
 
@@ -32,7 +31,6 @@ namespace FsMovMapServer2.My
 		private static MyForms m_Forms;
 
 		internal static MyApplication Application {
-			[DebuggerHidden()]
 			get {
 				if (m_Application == null) {
 					m_Application = new MyApplication();
@@ -42,7 +40,6 @@ namespace FsMovMapServer2.My
 		}
 
 		internal static Computer Computer {
-			[DebuggerHidden()]
 			get {
 				if (m_Computer == null) {
 					m_Computer = new Computer();
@@ -52,7 +49,6 @@ namespace FsMovMapServer2.My
 		}
 
 		internal static MyForms Forms {
-			[DebuggerHidden()]
 			get {
 				if (m_Forms == null) {
 					m_Forms = new MyForms();

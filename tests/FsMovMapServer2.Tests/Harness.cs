@@ -42,7 +42,12 @@ namespace FsMovMapServer2.Tests
 			thread.IsBackground = true;
 			thread.Start();
 			Form = (FSMovMapServer2)Wait.ForForm(f => f is FSMovMapServer2 && f.IsHandleCreated);
+			// returns once the window has loaded; its server, started by a control that handles messages while it
+			// loads, listens a moment later
 			Invoke(() => 0);
+			if (args.Contains("/start")) {
+				Wait.Until(() => Log.Any(line => line.StartsWith("Waiting for a connection on")), "the server");
+			}
 		}
 
 		public T Invoke<T>(Func<T> call)
@@ -57,11 +62,6 @@ namespace FsMovMapServer2.Tests
 			}
 		}
 
-		public object Call(string method, params object[] args)
-		{
-			return Invoke(() => typeof(FSMovMapServer2).GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Form, args));
-		}
-
 		public string[] Log {
 			get {
 				return Invoke(() => ((ListBox)this["ListBox1"]).Items.Cast<object>().Select(o => o.ToString()).ToArray());
@@ -70,7 +70,7 @@ namespace FsMovMapServer2.Tests
 
 		public void WaitLog(string line)
 		{
-			Wait.Until(() => Log.Contains(line), "log line " + line + " in " + string.Join(" | ", Log));
+			Wait.Until(() => Log.Contains(line), "the log line " + line);
 		}
 
 		// Presses a button without waiting, as the dialogs it opens wait for an answer
@@ -83,6 +83,15 @@ namespace FsMovMapServer2.Tests
 		{
 			Form.BeginInvoke(new Action(Form.Close));
 			thread.Join(20000);
+			// Mono closes a listening socket for good only once its accepting thread lets go of it
+			Wait.Until(() => {
+				try {
+					new TcpClient("127.0.0.1", 11000).Close();
+					return false;
+				} catch (SocketException) {
+					return true;
+				}
+			}, "the server's port to close");
 		}
 	}
 
@@ -175,7 +184,7 @@ namespace FsMovMapServer2.Tests
 		{
 			Regex message = new Regex(Regex.Escape("[" + start) + "[^\\]]*\\]");
 			Match found = null;
-			Wait.Until(() => (found = message.Match(Text, position)).Success, "[" + start + " after " + Text.Substring(position), seconds);
+			Wait.Until(() => (found = message.Match(Text, position)).Success, "the message [" + start, seconds);
 			position = found.Index + found.Length;
 			return found.Value;
 		}

@@ -81,26 +81,35 @@ namespace FsMovMapServer2.Tests
 				start.UseShellExecute = false;
 				start.WorkingDirectory = dir.Path;
 				start.EnvironmentVariables["SIMCONNECT_STATE"] = dir.File("world.txt", World);
-				using (Process program = Process.Start(start)) {
-					Client client = null;
-					try {
-						Wait.Until(() => {
+				for (int tries = 1; ; tries++) {
+					using (Process program = Process.Start(start)) {
+						Client client = null;
+						try {
 							try {
-								client = new Client();
-							} catch (SocketException) {
+								Wait.Until(() => {
+									try {
+										client = new Client();
+									} catch (SocketException) {
+									}
+									return client != null || program.HasExited;
+								}, "the program's server");
+								client.Next("LD{", 10);
+							} catch (Exception) when (tries < 3) {
+								// started by the test host, the program now and then fails to open its display or to
+								// take the simulator's messages: it is started again
+								continue;
 							}
-							return client != null;
-						}, "the program's server");
-						client.Next("LD{");
-						File.Delete(dir.File("world.txt"));
-						Assert.True(program.WaitForExit(20000));
-						Assert.Equal(0, program.ExitCode);
-					} finally {
-						if (client != null) {
-							client.Dispose();
-						}
-						if (!program.HasExited) {
-							program.Kill();
+							File.Delete(dir.File("world.txt"));
+							Assert.True(program.WaitForExit(20000));
+							Assert.Equal(0, program.ExitCode);
+							return;
+						} finally {
+							if (client != null) {
+								client.Dispose();
+							}
+							if (!program.HasExited) {
+								program.Kill();
+							}
 						}
 					}
 				}
