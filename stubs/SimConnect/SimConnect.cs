@@ -107,6 +107,10 @@ namespace LockheedMartin.Prepar3D.SimConnect
 
 		private const double EarthRadius = 6371000.0;
 
+		// Mono's WinForms delivers a message posted through its internal XplatUI to the window's DefWndProc
+		private static readonly Type Msg = typeof(Control).Assembly.GetType("System.Windows.Forms.Msg");
+		private static readonly MethodInfo PostMessage = typeof(Control).Assembly.GetType("System.Windows.Forms.XplatUI").GetMethod("PostMessage", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic, null, new Type[] { typeof(IntPtr), Msg, typeof(IntPtr), typeof(IntPtr) }, null);
+
 		private readonly string statePath;
 		private readonly IntPtr hWnd;
 		private readonly uint userEvent;
@@ -219,11 +223,7 @@ namespace LockheedMartin.Prepar3D.SimConnect
 			lock (messages) {
 				messages.Enqueue(message);
 			}
-			// Mono's WinForms delivers a message posted through its internal XplatUI to the window's DefWndProc
-			Assembly winForms = typeof(Control).Assembly;
-			Type msg = winForms.GetType("System.Windows.Forms.Msg");
-			MethodInfo postMessage = winForms.GetType("System.Windows.Forms.XplatUI").GetMethod("PostMessage", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic, null, new Type[] { typeof(IntPtr), msg, typeof(IntPtr), typeof(IntPtr) }, null);
-			postMessage.Invoke(null, new object[] { hWnd, Enum.ToObject(msg, userEvent), IntPtr.Zero, IntPtr.Zero });
+			PostMessage.Invoke(null, new object[] { hWnd, Enum.ToObject(Msg, userEvent), IntPtr.Zero, IntPtr.Zero });
 		}
 
 		// Reads the world again and queues the events that its changes raise
