@@ -42,6 +42,7 @@ namespace FsMovMapServer2.Tests
 			thread.IsBackground = true;
 			thread.Start();
 			Form = (FSMovMapServer2)Wait.ForForm(f => f is FSMovMapServer2 && f.IsHandleCreated);
+			Wait.Until(() => Form.InvokeRequired, "the window's thread");
 			// returns once the window has loaded; its server, started by a control that handles messages while it
 			// loads, listens a moment later
 			Invoke(() => 0);
@@ -81,6 +82,7 @@ namespace FsMovMapServer2.Tests
 
 		public void Dispose()
 		{
+			Wait.Until(() => ((byte[])this["clientState"]).All(state => state == 0), "the clients to be let go");
 			Form.BeginInvoke(new Action(Form.Close));
 			thread.Join(20000);
 			// Mono closes a listening socket for good only once its accepting thread lets go of it
