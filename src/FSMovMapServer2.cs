@@ -251,6 +251,8 @@ namespace FsMovMapServer2
 
 			tRefresh = new System.Timers.Timer(3000.0);
 			tRefresh.Elapsed += OnRefreshEvent;
+			// on the window's thread, where the simulator's messages fill the traffic data
+			tRefresh.SynchronizingObject = this;
 			tAIRefresh = new System.Timers.Timer(6000.0);
 			tAIRefresh.Elapsed += OnAIRefreshEvent;
 
@@ -356,6 +358,12 @@ namespace FsMovMapServer2
 						}
 						unchecked { i += 1; }
 					} while (i <= 4);
+					if (i > 4) {
+						// No free slot: turn the client away
+						newClient.Close();
+						AcceptThread();
+						return;
+					}
 					withBlock.AddLb("Client " + ((IPEndPoint)withBlock.sClient[withBlock.activeClient].RemoteEndPoint).Address.ToString() + " connected as " + Conversions.ToString(withBlock.activeClient));
 					string tmpMsg = "[FMMS";
 					int tmpInt = version;
@@ -389,7 +397,7 @@ namespace FsMovMapServer2
 		private void receiveThread(byte client)
 		{
 			try {
-				{
+				while (clientState[client] == 1) try {
 					byte[] msg = new byte[4097];
 					int length = sClient[client].Receive(msg);
 					string receivedMessage = Encoding.UTF8.GetString(msg, 0, length);
@@ -418,7 +426,7 @@ namespace FsMovMapServer2
 					tmpInt = Strings.InStr(receivedMessage, "[");
 					int tmpInt2 = Strings.InStr(receivedMessage, "]");
 					if (tmpInt > 0 & tmpInt2 > 0) {
-						mesString = receivedMessage;
+						string mesString = receivedMessage;
 						mesString = Strings.Mid(mesString, tmpInt + 1);
 						if (Operators.CompareString(Conversions.ToString(mesString[0]), "?", false) == 0) {
 							if (Operators.CompareString(Conversions.ToString(mesString[1]), "C", false) == 0) {
@@ -458,7 +466,12 @@ namespace FsMovMapServer2
 							}
 						}
 					}
-					receiveThread(client);
+				} catch (Exception ex) when (!(ex is SocketException)) {
+					ProjectData.SetProjectError(ex);
+					if (debug) {
+						AddLb(ex.ToString());
+					}
+					ProjectData.ClearProjectError();
 				}
 			} catch (SocketException ex) {
 				ProjectData.SetProjectError(ex);
@@ -467,6 +480,7 @@ namespace FsMovMapServer2
 					AddLb("Client " + Conversions.ToString(client) + " not connected");
 					// Disconnect
 					clientState[client] = 0;
+					sClient[client].Close();
 				}
 				ProjectData.ClearProjectError();
 			}
@@ -686,6 +700,7 @@ namespace FsMovMapServer2
 				double destLat = 0;
 				double destLon = 0;
 				//Find airport in file, while  the end of the stream (file) is not reached.
+				using (sr)
 				while (sr.Peek() != -1) {
 					string tmpStr = sr.ReadLine();
 					if (Operators.CompareString(tmpStr, deAp, false) == 0) {
@@ -789,6 +804,7 @@ namespace FsMovMapServer2
 
 				if (array.Length < 5) {
 					la("Broken flighplan not loaded");
+					return;
 				}
 
 				int flSize;
@@ -823,6 +839,7 @@ namespace FsMovMapServer2
 
 				if (i == array.Length - 2) {
 					la("Error 2 loading flightplan");
+					return;
 				}
 
 				do {
@@ -1031,7 +1048,7 @@ namespace FsMovMapServer2
 				fplData = fplData + wpAlt[ii] + ";";
 			}
 			fplData = Strings.Mid(fplData, 1, fplData.Length - 1) + "}]";
-			if (fplData.Length < 3) {
+			if (fplData.Length < 10) {
 				fplData = "[FP{}]";
 			}
 			sendMessage(fplData, 99);
@@ -1248,6 +1265,13 @@ namespace FsMovMapServer2
 			}
 
 			listener.Close();
+
+			for (int i = 0; i <= 4; i++) {
+				if (clientState[i] == 1) {
+					clientState[i] = 0;
+					sClient[i].Close();
+				}
+			}
 
 			try {
 				//Catch "System security exception"
@@ -1870,8 +1894,8 @@ namespace FsMovMapServer2
 												recrwsuffix = recrwsuffix + Conversions.ToString(Strings.Chr((int)getVal(blockoffset + 0x6 + cnt4, 0x1)));
 										}
 
-										if (recicao == "VTBS") {
-											Interaction.MsgBox(recrwsuffix);
+										if (debug & recicao == "VTBS") {
+											AddLb(recrwsuffix);
 										}
 									}
 
@@ -2007,11 +2031,11 @@ namespace FsMovMapServer2
 
 				My.MyProject.Forms.progressForm.Show();
 
-				//Clean Directory
-				foreach (var e in Get_Files(Directory.GetCurrentDirectory(), true, ".xml")) {
+				//Clean Directory of the old Airport List
+				foreach (var e in new DirectoryInfo(Directory.GetCurrentDirectory()).GetFiles("aplist*.xml")) {
 					e.Delete();
 				}
-				foreach (var e in Get_Files(Directory.GetCurrentDirectory(), true, ".zip")) {
+				foreach (var e in new DirectoryInfo(Directory.GetCurrentDirectory()).GetFiles("aplist.zip")) {
 					e.Delete();
 				}
 

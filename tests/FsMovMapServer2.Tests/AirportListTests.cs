@@ -31,7 +31,8 @@ namespace FsMovMapServer2.Tests
 				File.WriteAllBytes(dir.File("sim/Addon Scenery/scenery/LSZH.bgl", ""), Bgl(null, Zurich));
 				dir.File("sim/scenery.cfg", "[General]\r\nTitle=FS World\r\n\r\n[Area.001]\r\nTitle=Default\r\nLocal=Scenery\\0601\r\nActive=TRUE\r\n\r\n" +
 					"[Area.002]\r\nTitle=Addon\r\nLocal=Addon Scenery\r\nActive=TRUE\r\n");
-				string stale = dir.File("work/old/stale.xml", "<old/>");
+				string stale = dir.File("work/aplist9.xml", "<old/>");
+				string other = dir.File("work/plans/route.xml", "<route/>");
 				string folder = Directory.GetCurrentDirectory();
 				Directory.SetCurrentDirectory(dir.File("work"));
 				try {
@@ -55,6 +56,7 @@ namespace FsMovMapServer2.Tests
 					Directory.SetCurrentDirectory(folder);
 				}
 				Assert.False(File.Exists(stale));
+				Assert.True(File.Exists(other));
 				string[] lists = Directory.GetFiles(dir.File("work"), "aplist*.xml");
 				Assert.Equal(quick ? 1 : 4, lists.Length);
 				string[] airports = lists.SelectMany(list => XDocument.Load(list).Root.Elements("Airport")).Select(airport => string.Join(" ",

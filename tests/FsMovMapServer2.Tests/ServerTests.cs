@@ -3,6 +3,7 @@ using System.Configuration;
 using System.Linq;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
 using Xunit;
 
@@ -59,6 +60,29 @@ namespace FsMovMapServer2.Tests
 					Wait.Until(() => refresh.Interval == 500 && !aiRefresh.Enabled, "AI traffic off");
 				}
 				app.WaitLog("Client 0 not connected");
+			}
+		}
+
+		[Fact]
+		public void ClientRequests_ManyOrMalformedOnesLeaveTheClientServed()
+		{
+			using (TempDir dir = new TempDir())
+			using (App app = new App("/dir=" + dir.Path, "/ip=127.0.0.1", "/start"))
+			using (Client client = new Client()) {
+				client.Next("FMMS");
+				// one message at a time, each sent once the one before it is taken
+				byte[] types = (byte[])app["clientType"];
+				for (int i = 1; i <= 50000; i++) {
+					client.Send("[?C" + (i % 2 + 1) + "]");
+					Assert.True(SpinWait.SpinUntil(() => types[0] == i % 2 + 1, 5000), "message " + i);
+				}
+				dir.File("broken.pln", "<SimBase.Document>");
+				foreach (string message in new[] { "[SD{fast;1;1000}]", "[SD{0;0;0}]", "[SD{1000}]", "[RF{missing}]", "[RF{broken}]" }) {
+					client.Send(message);
+					Thread.Sleep(200);
+					client.Send("[RDN{}]");
+					Assert.StartsWith("[DD{broken; ", client.Next("DD{"));
+				}
 			}
 		}
 
