@@ -85,7 +85,6 @@ namespace FsMovMapServer2
 		private int aiAC;
 		private int aiACPos;
 		private bool alQuick;
-		private string mesString;
 		private string ipFest;
 
 		public IPAddress ServerIP;
