@@ -746,13 +746,13 @@ namespace FsMovMapServer2
 
 				fplData += arAp + ";" + destLat.ToString("F07", new CultureInfo("en-US", false)) + ";" + destLon.ToString("F07", new CultureInfo("en-US", false));
 
-				string[] s4 = fplData.Split(new char[] { '§' });
+				string[] waypoints = fplData.Split(new char[] { '§' });
 				fplData = "[FP{";
 				for (int j = 0; j <= 2; j++) {
-					int loopTo2 = Information.UBound(s4);
+					int loopTo2 = Information.UBound(waypoints);
 					for (int i = 0; i <= loopTo2; i++) {
-						string[] s5 = s4[i].Split(new char[] { ';' });
-						fplData += s5[j] + ";";
+						string[] fields = waypoints[i].Split(new char[] { ';' });
+						fplData += fields[j] + ";";
 					}
 					fplData = Strings.Mid(fplData, 1, fplData.Length - 1) + "§";
 				}
@@ -911,14 +911,14 @@ namespace FsMovMapServer2
 				fplData = Strings.Mid(fplData, 1, fplData.Length - 1);
 
 
-				string[] s1 = fplData.Split(new char[] { '§' });
+				string[] waypoints = fplData.Split(new char[] { '§' });
 				fplData = "[FP{";
 
 				for (commaIndex = 0; commaIndex <= 2; commaIndex++) {
-					var maxIndexS = Information.UBound(s1);
+					var maxIndexS = Information.UBound(waypoints);
 					for (cnt = 0; cnt <= maxIndexS; cnt++) {
-						string[] s2 = s1[cnt].Split(new char[] { ';' });
-						fplData = fplData + s2[commaIndex] + ";";
+						string[] fields = waypoints[cnt].Split(new char[] { ';' });
+						fplData = fplData + fields[commaIndex] + ";";
 					}
 					fplData = Strings.Mid(fplData, 1, fplData.Length - 1) + "§";
 				}
@@ -950,7 +950,7 @@ namespace FsMovMapServer2
 			XmlNodeList wps = Doc.SelectNodes("//ATCWaypoint");
 			string[] wpName = new string[wps.Count+1];
 			string[] wpPos = new string[wps.Count+1];
-			string[] wpAlt = new string[wps.Count+1];
+			string[] wpLon = new string[wps.Count+1];
 			string[] wpLat = new string[wps.Count+1];
 			string fplData = "[FP{";
 			int i = 0;
@@ -1012,7 +1012,7 @@ namespace FsMovMapServer2
 					string lonMin = wpPos[cnt].Substring(lonSep + 1, lonSep2 - lonSep - 1);
 					string lonSec = wpPos[cnt].Substring(lonSep2 + 1, lonSep3 - lonSep2 - 1);
 					var tmpVal = int.Parse(lonDeg, CultureInfo.InvariantCulture) + (int.Parse(lonMin, CultureInfo.InvariantCulture) / 60d) + (double.Parse(lonSec, CultureInfo.InvariantCulture) / 3600d);
-					wpAlt[cnt] = tmpVal.ToString("F07", new CultureInfo("en-US", false));
+					wpLon[cnt] = tmpVal.ToString("F07", new CultureInfo("en-US", false));
 				}
 
 				tmpInt = wpPos[cnt].IndexOf("W");
@@ -1024,7 +1024,7 @@ namespace FsMovMapServer2
 					string lonMin = wpPos[cnt].Substring(lonSep + 1, lonSep2 - lonSep - 1);
 					string lonSec = wpPos[cnt].Substring(lonSep2 + 1, lonSep3 - lonSep2 - 1);
 					var tmpVal = (int.Parse(lonDeg, CultureInfo.InvariantCulture) + (int.Parse(lonMin, CultureInfo.InvariantCulture) / 60d) + (double.Parse(lonSec, CultureInfo.InvariantCulture) / 3600d)) * -1;
-					wpAlt[cnt] = tmpVal.ToString("F07", new CultureInfo("en-US", false));
+					wpLon[cnt] = tmpVal.ToString("F07", new CultureInfo("en-US", false));
 				}
 			}
 
@@ -1044,7 +1044,7 @@ namespace FsMovMapServer2
 
 			var maxIndex4 = i - 1;
 			for (ii = 0; ii <= maxIndex4; ii++) {
-				fplData = fplData + wpAlt[ii] + ";";
+				fplData = fplData + wpLon[ii] + ";";
 			}
 			fplData = Strings.Mid(fplData, 1, fplData.Length - 1) + "}]";
 			if (fplData.Length < 10) {
@@ -1104,7 +1104,7 @@ namespace FsMovMapServer2
 					int countG = 0;
 					int countR = 0;
 					int iAltitude;
-					int iHeaHeahd;
+					int iHeadTrue;
 					int iHeadMag;
 					int iSpeed;
 					int maxIndex = aAIData.Length - 2;
@@ -1112,20 +1112,20 @@ namespace FsMovMapServer2
 					{
 						//Convert Double to Int
 						iAltitude = (int)Math.Round(aAIData[i].pd.altitude);
-						iHeaHeahd = (int)Math.Round(aAIData[i].pd.headingTrue);
+						iHeadTrue = (int)Math.Round(aAIData[i].pd.headingTrue);
 						iHeadMag = (int)Math.Round(aAIData[i].pd.headingMag);
 						iSpeed = (int)Math.Round(aAIData[i].pd.ias);
 						//Gather AI on the ground as ground traffic
 						if (aAIData[i].pd.onGround & !(aAIData[i].ad.IsUserSim))
 						{
 							countG += 1;
-							tmpMsgG = tmpMsgG + aAIData[i].dwObjectID.ToString() + "§" + aAIData[i].ad.ID + "§" + aAIData[i].ad.Airline + "§" + aAIData[i].ad.Model + "§" + aAIData[i].pd.latitude.ToString("F07", new CultureInfo("en-US", false)) + "§" + aAIData[i].pd.longitude.ToString("F07", new CultureInfo("en-US", false)) + "§" + iHeaHeahd.ToString() + "§" + iHeadMag.ToString() + "§" + iAltitude.ToString() + "§" + iSpeed.ToString() + "§" + aAIData[i].ad.FlightNumber + "§" + aAIData[i].ad.toAp + "§" + aAIData[i].ad.fromAp + "§";
+							tmpMsgG = tmpMsgG + aAIData[i].dwObjectID.ToString() + "§" + aAIData[i].ad.ID + "§" + aAIData[i].ad.Airline + "§" + aAIData[i].ad.Model + "§" + aAIData[i].pd.latitude.ToString("F07", new CultureInfo("en-US", false)) + "§" + aAIData[i].pd.longitude.ToString("F07", new CultureInfo("en-US", false)) + "§" + iHeadTrue.ToString() + "§" + iHeadMag.ToString() + "§" + iAltitude.ToString() + "§" + iSpeed.ToString() + "§" + aAIData[i].ad.FlightNumber + "§" + aAIData[i].ad.toAp + "§" + aAIData[i].ad.fromAp + "§";
 						}
 						//aircraft in air...
 						else if (!(aAIData[i].pd.onGround) & !(aAIData[i].ad.IsUserSim))
 						{
 							countR += 1;
-							tmpMsgR = tmpMsgR + aAIData[i].dwObjectID.ToString() + "§" + aAIData[i].ad.ID + "§" + aAIData[i].ad.Airline + "§" + aAIData[i].ad.Model + "§" + aAIData[i].pd.latitude.ToString("F07", new CultureInfo("en-US", false)) + "§" + aAIData[i].pd.longitude.ToString("F07", new CultureInfo("en-US", false)) + "§" + iHeaHeahd.ToString() + "§" + iHeadMag.ToString() + "§" + iAltitude.ToString() + "§" + iSpeed.ToString() + "§" + aAIData[i].ad.FlightNumber + "§" + aAIData[i].ad.toAp + "§" + aAIData[i].ad.fromAp + "§";
+							tmpMsgR = tmpMsgR + aAIData[i].dwObjectID.ToString() + "§" + aAIData[i].ad.ID + "§" + aAIData[i].ad.Airline + "§" + aAIData[i].ad.Model + "§" + aAIData[i].pd.latitude.ToString("F07", new CultureInfo("en-US", false)) + "§" + aAIData[i].pd.longitude.ToString("F07", new CultureInfo("en-US", false)) + "§" + iHeadTrue.ToString() + "§" + iHeadMag.ToString() + "§" + iAltitude.ToString() + "§" + iSpeed.ToString() + "§" + aAIData[i].ad.FlightNumber + "§" + aAIData[i].ad.toAp + "§" + aAIData[i].ad.fromAp + "§";
 						}
 						//User Aircraft, do something...
 						else if (aAIData[i].ad.IsUserSim)
@@ -1880,7 +1880,7 @@ namespace FsMovMapServer2
 								}
 
 								int blocktype = (int)getVal(blockoffset, 0x2);
-								string recrwsuffix = "";
+								string recname = "";
 
 								while (!(blocktype == 4 | blockoffset >= recordoffset + recordsize)) {
 									int blocksize = (int)(getVal(blockoffset + 0x2, 0x4) - 0x2);
@@ -1890,11 +1890,11 @@ namespace FsMovMapServer2
 											if (getVal(blockoffset + 0x6 + cnt4, 0x1) == 0x0)
 												break;
 											else
-												recrwsuffix = recrwsuffix + Conversions.ToString(Strings.Chr((int)getVal(blockoffset + 0x6 + cnt4, 0x1)));
+												recname = recname + Conversions.ToString(Strings.Chr((int)getVal(blockoffset + 0x6 + cnt4, 0x1)));
 										}
 
 										if (debug & recicao == "VTBS") {
-											AddLb(recrwsuffix);
+											AddLb(recname);
 										}
 									}
 
@@ -1902,13 +1902,13 @@ namespace FsMovMapServer2
 									blocktype = (int)getVal(blockoffset, 0x2);
 								}
 
-								int[] recrwlen = new int[recordheads + 1];
+								int[] recrwblocksize = new int[recordheads + 1];
 								byte[] recrwhead1 = new byte[recordheads + 1];
 								byte[] recrwhead2 = new byte[recordheads + 1];
 								byte[] recrwsur1 = new byte[recordheads + 1];
 								byte[] recrwsur2 = new byte[recordheads + 1];
 
-								int[] recrwfileheading = new int[recordheads + 1];
+								int[] recrwlen = new int[recordheads + 1];
 								int[] recrwilsheading1 = new int[recordheads + 1];
 
 								if (recordheads > 0) {
@@ -1922,18 +1922,17 @@ namespace FsMovMapServer2
 											blocktype2 = (int)getVal(blockoffset, 0x2);
 										}
 
-										int recrwlenn = (int)getVal(blockoffset + 0x2, 4);
-										recrwlen[cnt4] = recrwlenn;
+										recrwblocksize[cnt4] = (int)getVal(blockoffset + 0x2, 4);
 
 										recrwhead1[cnt4] = (byte)getVal(blockoffset + 0x8, 0x1);
 										recrwsur1[cnt4] = (byte)getVal(blockoffset + 0x9, 0x1);
 										recrwhead2[cnt4] = (byte)getVal(blockoffset + 0xA, 0x1);
 										recrwsur2[cnt4] = (byte)getVal(blockoffset + 0xB, 0x1);
 
-										recrwfileheading[cnt4] = (int)Math.Round(getFloat(blockoffset + 0x20) * 3.2808399);
+										recrwlen[cnt4] = (int)Math.Round(getFloat(blockoffset + 0x20) * 3.2808399);
 										recrwilsheading1[cnt4] = (int)Math.Round(getFloat(blockoffset + 0x24) * 3.2808399);
 
-										blockoffset = (int)(blockoffset + recrwlen[cnt4]);
+										blockoffset = (int)(blockoffset + recrwblocksize[cnt4]);
 									}
 								}
 
