@@ -29,7 +29,7 @@ namespace FsMovMapServer2
 		public FSMovMapServer2()
 		{
 			Load += MovMapServer_Load;
-			FormClosing += Form1_Close;
+			FormClosing += MovMapServer_Close;
 			this.versionS = "2.0A";
 
 			appfile = 3000;
@@ -487,7 +487,7 @@ namespace FsMovMapServer2
 
 		#endregion
 
-		#region Video
+		#region Update check
 		private void web_DocumentCompleted(object sender, System.Windows.Forms.WebBrowserDocumentCompletedEventArgs e)
 		{
 			string content = web.DocumentText;
@@ -1505,7 +1505,7 @@ namespace FsMovMapServer2
 			}
 		}
 
-		private void Form1_Close(object sender, EventArgs e)
+		private void MovMapServer_Close(object sender, EventArgs e)
 		{
 			My.MySettingsProperty.Settings.fplDir = tFplDir.Text;
 			My.MySettingsProperty.Settings.Save();
