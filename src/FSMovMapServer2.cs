@@ -235,8 +235,7 @@ namespace FsMovMapServer2
 			h1 = ips.Length;
 			ListBox2.Items.Clear();
 			if (h1 > 0) {
-				int loopTo = h1 - 1;
-				for (int i = 0; i <= loopTo; i++) {
+				for (int i = 0; i <= h1 - 1; i++) {
 					ServerIP = ips[i];
 					ListBox2.Items.Add(ServerIP.ToString());
 				}
@@ -258,8 +257,7 @@ namespace FsMovMapServer2
 			bool tFplParam = false;
 			fileSort = 0;
 			bool StartServer = false;
-			int maxIndex = CommandLineArgs.Count - 1;
-			for (int i = 0; i <= maxIndex; i++)
+			for (int i = 0; i <= CommandLineArgs.Count - 1; i++)
 			{
 				//Debug
 				if (CommandLineArgs[i] == "/debug")
@@ -674,8 +672,7 @@ namespace FsMovMapServer2
 				string arAp = "NF";
 				int iCount = 2;
 
-				int loopTo = Information.UBound(strarray);
-				for (int i = 0; i <= loopTo; i++) {
+				for (int i = 0; i <= Information.UBound(strarray); i++) {
 					if (Operators.CompareString(strarray[i], "", false) != 0) {
 						if (strarray[i].StartsWith("H,")) {
 							int first = strarray[i].IndexOf(",");
@@ -724,8 +721,7 @@ namespace FsMovMapServer2
 				}
 				string fplData = deAp + ";" + depLat.ToString("F07", new CultureInfo("en-US", false)) + ";" + depLon.ToString("F07", new CultureInfo("en-US", false)) + "§";
 
-				int loopTo1 = Information.UBound(strarray);
-				for (int i = 0; i <= loopTo1; i++) {
+				for (int i = 0; i <= Information.UBound(strarray); i++) {
 					if (Operators.CompareString(strarray[i], "", false) != 0) {
 						if (strarray[i].StartsWith("W,")) {
 							//Compile flightplan
@@ -749,8 +745,7 @@ namespace FsMovMapServer2
 				string[] waypoints = fplData.Split(new char[] { '§' });
 				fplData = "[FP{";
 				for (int j = 0; j <= 2; j++) {
-					int loopTo2 = Information.UBound(waypoints);
-					for (int i = 0; i <= loopTo2; i++) {
+					for (int i = 0; i <= Information.UBound(waypoints); i++) {
 						string[] fields = waypoints[i].Split(new char[] { ';' });
 						fplData += fields[j] + ";";
 					}
@@ -866,8 +861,7 @@ namespace FsMovMapServer2
 
 
 				//Extracting Latitude & Longitude
-				var maxIndex = flSize - 1;
-				for (cnt = 0; cnt <= maxIndex; cnt++) {
+				for (cnt = 0; cnt <= flSize - 1; cnt++) {
 
 					fplData = fplData + wpNames[cnt] + ";";
 
@@ -915,8 +909,7 @@ namespace FsMovMapServer2
 				fplData = "[FP{";
 
 				for (commaIndex = 0; commaIndex <= 2; commaIndex++) {
-					var maxIndexS = Information.UBound(waypoints);
-					for (cnt = 0; cnt <= maxIndexS; cnt++) {
+					for (cnt = 0; cnt <= Information.UBound(waypoints); cnt++) {
 						string[] fields = waypoints[cnt].Split(new char[] { ';' });
 						fplData = fplData + fields[commaIndex] + ";";
 					}
@@ -972,9 +965,8 @@ namespace FsMovMapServer2
 			}
 
 			//Extract position
-			var maxIndex = i - 1;
 			short cnt = default;
-			for (cnt = 0; cnt <= maxIndex; cnt++) {
+			for (cnt = 0; cnt <= i - 1; cnt++) {
 				//Lat
 				int tmpInt = wpPos[cnt].IndexOf("N");
 				if (tmpInt > -1) {
@@ -1029,21 +1021,18 @@ namespace FsMovMapServer2
 			}
 
 			//Store data in one string
-			var maxIndex2 = i - 1;
 			int ii = default;
-			for (ii = 0; ii <= maxIndex2; ii++) {
+			for (ii = 0; ii <= i - 1; ii++) {
 				fplData = fplData + wpName[ii] + ";";
 			}
 			fplData = Strings.Mid(fplData, 1, fplData.Length - 1) + "§";
 
-			var maxIndex3 = i - 1;
-			for (ii = 0; ii <= maxIndex3; ii++) {
+			for (ii = 0; ii <= i - 1; ii++) {
 				fplData = fplData + wpLat[ii] + ";";
 			}
 			fplData = Strings.Mid(fplData, 1, fplData.Length - 1) + "§";
 
-			var maxIndex4 = i - 1;
-			for (ii = 0; ii <= maxIndex4; ii++) {
+			for (ii = 0; ii <= i - 1; ii++) {
 				fplData = fplData + wpLon[ii] + ";";
 			}
 			fplData = Strings.Mid(fplData, 1, fplData.Length - 1) + "}]";
@@ -1086,8 +1075,7 @@ namespace FsMovMapServer2
 				// here is where we actually get the traffic data
 				object obj = data.dwData[0];
 				Struct1 pd = obj == null ? default(Struct1) : (Struct1)obj;
-				int available = aAIData.Length - 1;
-				for (int i = 0; i <= available; i++)
+				for (int i = 0; i <= aAIData.Length - 1; i++)
 				{
 					if (aAIData[i].dwObjectID == data.dwObjectID)
 					{
@@ -1107,8 +1095,7 @@ namespace FsMovMapServer2
 					int iHeadTrue;
 					int iHeadMag;
 					int iSpeed;
-					int maxIndex = aAIData.Length - 2;
-					for (int i = 0; i <= maxIndex; i++)
+					for (int i = 0; i <= aAIData.Length - 2; i++)
 					{
 						//Convert Double to Int
 						iAltitude = (int)Math.Round(aAIData[i].pd.altitude);
@@ -1624,8 +1611,7 @@ namespace FsMovMapServer2
 		public string revertHex(string s)
 		{
 			string tmp = "";
-			int charCount = s.Length - 1;
-			for (int i = 0; i <= charCount; i += 2) {
+			for (int i = 0; i <= s.Length - 1; i += 2) {
 				tmp = tmp + Conversions.ToString(s[s.Length - 2 - i]) + Conversions.ToString(s[s.Length - 1 - i]);
 			}
 			return tmp;
@@ -1634,8 +1620,7 @@ namespace FsMovMapServer2
 		public string revert(string s)
 		{
 			string tmp = "";
-			int charCount = s.Length - 1;
-			for (int i = 0; i <= charCount; i++) {
+			for (int i = 0; i <= s.Length - 1; i++) {
 				tmp += Conversions.ToString(s[s.Length - 1 - i]);
 			}
 			return tmp;
@@ -1912,8 +1897,7 @@ namespace FsMovMapServer2
 								int[] recrwilsheading1 = new int[recordheads + 1];
 
 								if (recordheads > 0) {
-									int cnt5 = recordheads - 1;
-									for (int cnt4 = 0; cnt4 <= cnt5; cnt4 += 1) {
+									for (int cnt4 = 0; cnt4 <= recordheads - 1; cnt4 += 1) {
 										var blocktype2 = (int)getVal(blockoffset, 0x2);
 
 										//Locate Runway Data
@@ -2039,9 +2023,8 @@ namespace FsMovMapServer2
 
 				int fileNr = 0;
 				int apCount = 0;
-				var maxIndex = basedir.Length - 2;
 
-				for (int fileCount = 0; fileCount <= maxIndex; fileCount++) {
+				for (int fileCount = 0; fileCount <= basedir.Length - 2; fileCount++) {
 					Application.DoEvents();
 
 					List<FileInfo> files;
@@ -2266,8 +2249,7 @@ namespace FsMovMapServer2
 											//Find runway surface and create identifier
 											//only continue if there are any runways on the record
 											if (recordheads > 0) {
-												int cnt5 = recordheads - 1;
-												for (int cnt4 = 0; cnt4 <= cnt5; cnt4 += 1) {
+												for (int cnt4 = 0; cnt4 <= recordheads - 1; cnt4 += 1) {
 													XmlElement rwy = doc.CreateElement("Rwy");
 
 													//store values
@@ -2489,8 +2471,7 @@ namespace FsMovMapServer2
 			//get the values and convert to hex
 			System.Text.StringBuilder tStr = new System.Text.StringBuilder(length * 2);
 
-			int cntt = length - 1;
-			for (int cnt = 0; cnt <= cntt; cnt++) {
+			for (int cnt = 0; cnt <= length - 1; cnt++) {
 				string tmpHex = Conversion.Hex(bytes[pos + length - cnt - 1]);
 				if (tmpHex.Length == 1) {
 					tmpHex = "0" + tmpHex;
