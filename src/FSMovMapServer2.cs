@@ -341,40 +341,33 @@ namespace FsMovMapServer2
 		{
 			try {
 				Socket newClient = listener.Accept();
-				{
-					var withBlock = this;
-					byte i = 0;
-					do {
-						if (withBlock.clientState[i] == 0) {
-							withBlock.clientState[i] = 1;
-							withBlock.sClient[i] = newClient;
-							withBlock.activeClient = i;
-							// Stop empty message counting
-							withBlock.emptyMessage[i] = 0;
-							break;
-						}
-						unchecked { i += 1; }
-					} while (i <= 4);
-					if (i > 4) {
-						// No free slot: turn the client away
-						newClient.Close();
-						AcceptThread();
-						return;
+				byte i = 0;
+				do {
+					if (clientState[i] == 0) {
+						clientState[i] = 1;
+						sClient[i] = newClient;
+						activeClient = i;
+						// Stop empty message counting
+						emptyMessage[i] = 0;
+						break;
 					}
-					withBlock.AddLb("Client " + ((IPEndPoint)withBlock.sClient[withBlock.activeClient].RemoteEndPoint).Address.ToString() + " connected as " + Conversions.ToString(withBlock.activeClient));
-					string tmpMsg = "[FMMS";
-					int tmpInt = version;
-					tmpMsg += tmpInt.ToString() + "]";
-					sendMessage(tmpMsg, activeClient);
-					{
-						var withBlock1 = this;
-						withBlock1.bConnected = true;
-						withBlock1.recThread = new Thread(clientNr => withBlock1.receiveThread(Conversions.ToByte(clientNr)));
-						withBlock1.recThread.IsBackground = true;
-						withBlock1.recThread.Start(withBlock1.activeClient);
-					}
+					unchecked { i += 1; }
+				} while (i <= 4);
+				if (i > 4) {
+					// No free slot: turn the client away
+					newClient.Close();
 					AcceptThread();
+					return;
 				}
+				AddLb("Client " + ((IPEndPoint)sClient[activeClient].RemoteEndPoint).Address.ToString() + " connected as " + Conversions.ToString(activeClient));
+				string tmpMsg = "[FMMS";
+				tmpMsg += version.ToString() + "]";
+				sendMessage(tmpMsg, activeClient);
+				bConnected = true;
+				recThread = new Thread(clientNr => receiveThread(Conversions.ToByte(clientNr)));
+				recThread.IsBackground = true;
+				recThread.Start(activeClient);
+				AcceptThread();
 			} catch (Exception ex) {
 				ProjectData.SetProjectError(ex);
 				if (debug) {
@@ -423,8 +416,7 @@ namespace FsMovMapServer2
 					tmpInt = Strings.InStr(receivedMessage, "[");
 					int tmpInt2 = Strings.InStr(receivedMessage, "]");
 					if (tmpInt > 0 & tmpInt2 > 0) {
-						string mesString = receivedMessage;
-						mesString = Strings.Mid(mesString, tmpInt + 1);
+						string mesString = Strings.Mid(receivedMessage, tmpInt + 1);
 						if (Operators.CompareString(Conversions.ToString(mesString[0]), "?", false) == 0) {
 							if (Operators.CompareString(Conversions.ToString(mesString[1]), "C", false) == 0) {
 								clientType[client] = (byte)Conversion.Val(mesString[2]);
@@ -472,8 +464,7 @@ namespace FsMovMapServer2
 				}
 			} catch (SocketException ex) {
 				ProjectData.SetProjectError(ex);
-				SocketException sockEx = ex;
-				if (sockEx.SocketErrorCode == SocketError.ConnectionReset) {
+				if (ex.SocketErrorCode == SocketError.ConnectionReset) {
 					AddLb("Client " + Conversions.ToString(client) + " not connected");
 					// Disconnect
 					clientState[client] = 0;
@@ -549,7 +540,6 @@ namespace FsMovMapServer2
 
 			} catch (Exception ex) {
 				ProjectData.SetProjectError(ex);
-				Exception e = ex;
 				AddLb("Error creating socket, maybe you should choose another Server-IP-Address?");
 				ProjectData.ClearProjectError();
 			}
@@ -807,7 +797,6 @@ namespace FsMovMapServer2
 					flSize = int.Parse(array[2], CultureInfo.InvariantCulture);
 				} catch (Exception ex) {
 					ProjectData.SetProjectError(ex);
-					Exception e = ex;
 					la("Error 1 loading flightplan");
 					ProjectData.ClearProjectError();
 					return;
@@ -929,7 +918,6 @@ namespace FsMovMapServer2
 
 			} catch (Exception ex) {
 				ProjectData.SetProjectError(ex);
-				Exception e = ex;
 				la("Failed to import flightplan");
 				ProjectData.ClearProjectError();
 			}
@@ -947,19 +935,16 @@ namespace FsMovMapServer2
 			string[] wpLat = new string[wps.Count+1];
 			string fplData = "[FP{";
 			int i = 0;
-			{
-				var withBlock = wps;
-				foreach (XmlNode Node in withBlock) {
-					if (Node.HasChildNodes) {
-						i += 1;
-						XmlNode childNode = Node.FirstChild;
-						wpName[i - 1] = Node.Attributes["id"].InnerText;
-						while (!(childNode == null)) {
-							if (Operators.CompareString(childNode.Name, "WorldPosition", false) == 0) {
-								wpPos[i - 1] = childNode.InnerText;
-							}
-							childNode = childNode.NextSibling;
+			foreach (XmlNode Node in wps) {
+				if (Node.HasChildNodes) {
+					i += 1;
+					XmlNode childNode = Node.FirstChild;
+					wpName[i - 1] = Node.Attributes["id"].InnerText;
+					while (!(childNode == null)) {
+						if (Operators.CompareString(childNode.Name, "WorldPosition", false) == 0) {
+							wpPos[i - 1] = childNode.InnerText;
 						}
+						childNode = childNode.NextSibling;
 					}
 				}
 			}
@@ -1137,10 +1122,9 @@ namespace FsMovMapServer2
 				}
 			} catch (Exception ex) {
 				ProjectData.SetProjectError(ex);
-				Exception e = ex;
 				if (debug)
 				{
-					AddLb(e.ToString());
+					AddLb(ex.ToString());
 				}
 				ProjectData.ClearProjectError();
 			}
@@ -1218,8 +1202,7 @@ namespace FsMovMapServer2
 					ProjectData.SetProjectError(ex);
 					if (debug)
 					{
-						Exception e = ex;
-						AddLb("Send Msg: " + e.ToString());
+						AddLb("Send Msg: " + ex.ToString());
 					}
 					ProjectData.ClearProjectError();
 				}
@@ -1269,7 +1252,6 @@ namespace FsMovMapServer2
 				}
 			} catch (Exception ex) {
 				ProjectData.SetProjectError(ex);
-				Exception e = ex;
 				if (debug) {
 					AddLb("Connection closed");
 				}
@@ -1278,9 +1260,7 @@ namespace FsMovMapServer2
 				AddLb("Connection closed");
 			}
 
-			bool tmpBool = restart;
-
-			if (tmpBool) {
+			if (restart) {
 				startServer();
 				return;
 			}
@@ -1310,9 +1290,7 @@ namespace FsMovMapServer2
 			}
 			AddLb("Connection closed");
 
-			bool tmpBool = restart;
-
-			if (tmpBool)
+			if (restart)
 			{
 				startServer();
 				return;
@@ -1340,7 +1318,6 @@ namespace FsMovMapServer2
 				}
 			} catch (Exception ex) {
 				ProjectData.SetProjectError(ex);
-				Exception e = ex;
 				ProjectData.ClearProjectError();
 			}
 		}
@@ -1375,10 +1352,9 @@ namespace FsMovMapServer2
 					}
 				} catch (Exception ex) {
 					ProjectData.SetProjectError(ex);
-					Exception e1 = ex;
 					if (debug)
 					{
-						AddLb("Connection lost while connecting! " + e1.ToString());
+						AddLb("Connection lost while connecting! " + ex.ToString());
 					}
 					restart = true;
 					closeConnection();
@@ -1408,11 +1384,10 @@ namespace FsMovMapServer2
 				return;
 			} catch (Exception ex) {
 				ProjectData.SetProjectError(ex);
-				Exception e1 = ex;
 				try {
 					if (debug)
 					{
-						AddLb("Error reading Flight Simulator data: " + e1.ToString());
+						AddLb("Error reading Flight Simulator data: " + ex.ToString());
 					}
 #pragma warning disable 612
 					if (fsx_simconnect != null)
@@ -1427,7 +1402,6 @@ namespace FsMovMapServer2
 					return;
 				} catch (Exception ex2) {
 					ProjectData.SetProjectError(ex2);
-					Exception e2 = ex2;
 					if (debug)
 					{
 						AddLb("Could not exit gracefully");
@@ -1460,10 +1434,9 @@ namespace FsMovMapServer2
 				}
 			} catch (Exception ex) {
 				ProjectData.SetProjectError(ex);
-				Exception e3 = ex;
 				//Connection lost!
 				if (debug) {
-					AddLb("Connection lost while connected! " + e3.ToString());
+					AddLb("Connection lost while connected! " + ex.ToString());
 				} else {
 					AddLb("Connection lost while connected!");
 				}
@@ -1522,7 +1495,6 @@ namespace FsMovMapServer2
 					tRefresh.Enabled = true;
 				} catch (Exception ex) {
 					ProjectData.SetProjectError(ex);
-					Exception e = ex;
 					AddLb("Flight Simulator not started, trying again...");
 					ProjectData.ClearProjectError();
 				}
@@ -1540,7 +1512,6 @@ namespace FsMovMapServer2
 				reqTraffic = true;
 			} catch (Exception ex) {
 				ProjectData.SetProjectError(ex);
-				Exception e1 = ex;
 #pragma warning disable 612
 				if (fsx_simconnect != null)
 				{
@@ -1589,9 +1560,8 @@ namespace FsMovMapServer2
 				return;
 			} catch (Exception ex) {
 				ProjectData.SetProjectError(ex);
-				Exception e = ex;
 				if (debug) {
-					AddLb(e.ToString());
+					AddLb(ex.ToString());
 				}
 				sData = "[DD{_zero_}]";
 				sendMessage(sData, 99);
@@ -1735,8 +1705,7 @@ namespace FsMovMapServer2
 
 		private bool CheckFile(FileInfo file)
 		{
-			bool res = false;
-			res = true;
+			bool res = true;
 			int ilsCount = 0;
 			string[] arr_ICAO = default;
 			string[] arr_Freq = default;
@@ -1962,9 +1931,8 @@ namespace FsMovMapServer2
 						line = My.MyProject.Computer.FileSystem.ReadAllText(ofdScenery.FileName);
 					} catch (Exception ex) {
 						ProjectData.SetProjectError(ex);
-						Exception e = ex;
 						AddLb("Could not read scenery.cfg:");
-						AddLb(e.Message);
+						AddLb(ex.Message);
 						AddLb("Reading main directory");
 						noCfg = true;
 						ProjectData.ClearProjectError();
@@ -2454,8 +2422,7 @@ namespace FsMovMapServer2
 				}
 			} catch (Exception ex) {
 				ProjectData.SetProjectError(ex);
-				Exception e = ex;
-				AddLb("Process error: " + e.ToString());
+				AddLb("Process error: " + ex.ToString());
 				AddLb("Error in file: " + newFileName);
 				ProjectData.ClearProjectError();
 
@@ -2549,8 +2516,7 @@ namespace FsMovMapServer2
 					ProjectData.SetProjectError(ex);
 					if (debug)
 					{
-						Exception e = ex;
-						AddLb("Send File: " + e.ToString());
+						AddLb("Send File: " + ex.ToString());
 					}
 					ProjectData.ClearProjectError();
 				}
