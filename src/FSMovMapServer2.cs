@@ -1646,7 +1646,7 @@ namespace FsMovMapServer2
 
 			while (result > 0) {
 				int tmp2 = result % 38;
-				result = (int)(result - tmp2);
+				result = result - tmp2;
 				tmp += Conversions.ToString(sChars[tmp2]);
 				result = (int)Math.Round(result / 38d);
 			}
@@ -1715,7 +1715,7 @@ namespace FsMovMapServer2
 				using (var fs = new FileStream(file.FullName, FileMode.Open, FileAccess.Read)) {
 					{
 						//Load file
-						bytes = new byte[(int)(fs.Length - 1) + 1];
+						bytes = new byte[fs.Length];
 						GC.Collect();
 						int count = (int)fs.Length;
 						int offset = 0;
@@ -1780,7 +1780,7 @@ namespace FsMovMapServer2
 										if (blocktype == 0x14L) {
 											if (recordHeading > 180)
 												recordHeading = recordHeading - 360;
-											heading = (int)Math.Round((double)(getFloat(blockoffset + 0x8) + recordHeading));
+											heading = (int)Math.Round(getFloat(blockoffset + 0x8) + recordHeading);
 											if (heading < 0) heading += 360;
 											if (heading > 360) heading -= 360;
 										}
@@ -2033,7 +2033,7 @@ namespace FsMovMapServer2
 								bytes = new byte[1];
 								GC.Collect();
 
-								bytes = new byte[(int)(fs.Length - 1) + 1];
+								bytes = new byte[fs.Length];
 
 								int count = (int)fs.Length;
 
@@ -2087,7 +2087,7 @@ namespace FsMovMapServer2
 													if (blocktype == 0x14L) {
 														if (recordHeading > 180)
 															recordHeading = recordHeading - 360;
-														heading = (int)Math.Round((double)(getFloat(blockoffset + 0x8) + recordHeading));
+														heading = (int)Math.Round(getFloat(blockoffset + 0x8) + recordHeading);
 														if (heading < 0) heading += 360;
 														if (heading > 360) heading -= 360;
 													}
