@@ -1859,8 +1859,8 @@ namespace FsMovMapServer2
 								int[] recrwblocksize = new int[recordheads + 1];
 								byte[] recrwhead1 = new byte[recordheads + 1];
 								byte[] recrwhead2 = new byte[recordheads + 1];
-								byte[] recrwsur1 = new byte[recordheads + 1];
-								byte[] recrwsur2 = new byte[recordheads + 1];
+								byte[] recrwdesig1 = new byte[recordheads + 1];
+								byte[] recrwdesig2 = new byte[recordheads + 1];
 
 								int[] recrwlen = new int[recordheads + 1];
 								int[] recrwilsheading1 = new int[recordheads + 1];
@@ -1878,9 +1878,9 @@ namespace FsMovMapServer2
 										recrwblocksize[cnt4] = (int)getVal(blockoffset + 0x2, 4);
 
 										recrwhead1[cnt4] = (byte)getVal(blockoffset + 0x8, 0x1);
-										recrwsur1[cnt4] = (byte)getVal(blockoffset + 0x9, 0x1);
+										recrwdesig1[cnt4] = (byte)getVal(blockoffset + 0x9, 0x1);
 										recrwhead2[cnt4] = (byte)getVal(blockoffset + 0xA, 0x1);
-										recrwsur2[cnt4] = (byte)getVal(blockoffset + 0xB, 0x1);
+										recrwdesig2[cnt4] = (byte)getVal(blockoffset + 0xB, 0x1);
 
 										recrwlen[cnt4] = (int)Math.Round(getFloat(blockoffset + 0x20) * 3.2808399);
 										recrwilsheading1[cnt4] = (int)Math.Round(getFloat(blockoffset + 0x24) * 3.2808399);
@@ -2202,8 +2202,8 @@ namespace FsMovMapServer2
 											int[] recrwlen = new int[recordheads + 1];
 											byte[] recrwhead1 = new byte[recordheads + 1];
 											byte[] recrwhead2 = new byte[recordheads + 1];
-											byte[] recrwsur1 = new byte[recordheads + 1];
-											byte[] recrwsur2 = new byte[recordheads + 1];
+											byte[] recrwdesig1 = new byte[recordheads + 1];
+											byte[] recrwdesig2 = new byte[recordheads + 1];
 
 											string[] recrwident1 = new string[recordheads + 1];
 											string[] recrwident2 = new string[recordheads + 1];
@@ -2257,7 +2257,7 @@ namespace FsMovMapServer2
 													}
 
 													recrwhead1[cnt4] = (byte)getVal(blockoffset + 0x8, 0x1);
-													recrwsur1[cnt4] = (byte)getVal(blockoffset + 0x9, 0x1);
+													recrwdesig1[cnt4] = (byte)getVal(blockoffset + 0x9, 0x1);
 													recrwident1[cnt4] = (Conversions.ToString(recrwhead1[cnt4]));
 													if (recrwhead1[cnt4] == 37) recrwident1[cnt4] = "N";
 													if (recrwhead1[cnt4] == 38) recrwident1[cnt4] = "NE";
@@ -2268,15 +2268,15 @@ namespace FsMovMapServer2
 													if (recrwhead1[cnt4] == 43) recrwident1[cnt4] = "W";
 													if (recrwhead1[cnt4] == 44) recrwident1[cnt4] = "NW";
 
-													if (recrwsur1[cnt4] == 1) recrwident1[cnt4] = recrwident1[cnt4] + "L";
-													if (recrwsur1[cnt4] == 2) recrwident1[cnt4] = recrwident1[cnt4] + "R";
-													if (recrwsur1[cnt4] == 3) recrwident1[cnt4] = recrwident1[cnt4] + "C";
-													if (recrwsur1[cnt4] == 4) recrwident1[cnt4] = recrwident1[cnt4] + "W";
-													if (recrwsur1[cnt4] == 5) recrwident1[cnt4] = recrwident1[cnt4] + "A";
-													if (recrwsur1[cnt4] == 6) recrwident1[cnt4] = recrwident1[cnt4] + "B";
+													if (recrwdesig1[cnt4] == 1) recrwident1[cnt4] = recrwident1[cnt4] + "L";
+													if (recrwdesig1[cnt4] == 2) recrwident1[cnt4] = recrwident1[cnt4] + "R";
+													if (recrwdesig1[cnt4] == 3) recrwident1[cnt4] = recrwident1[cnt4] + "C";
+													if (recrwdesig1[cnt4] == 4) recrwident1[cnt4] = recrwident1[cnt4] + "W";
+													if (recrwdesig1[cnt4] == 5) recrwident1[cnt4] = recrwident1[cnt4] + "A";
+													if (recrwdesig1[cnt4] == 6) recrwident1[cnt4] = recrwident1[cnt4] + "B";
 
 													recrwhead2[cnt4] = (byte)getVal(blockoffset + 0xA, 0x1);
-													recrwsur2[cnt4] = (byte)getVal(blockoffset + 0xB, 0x1);
+													recrwdesig2[cnt4] = (byte)getVal(blockoffset + 0xB, 0x1);
 													recrwident2[cnt4] = (Conversions.ToString(recrwhead2[cnt4]));
 
 													if (recrwhead2[cnt4] == 37) recrwident2[cnt4] = "N";
@@ -2288,12 +2288,12 @@ namespace FsMovMapServer2
 													if (recrwhead2[cnt4] == 43) recrwident2[cnt4] = "W";
 													if (recrwhead2[cnt4] == 44) recrwident2[cnt4] = "NW";
 
-													if (recrwsur2[cnt4] == 1) recrwident2[cnt4] = recrwident2[cnt4] + "L";
-													if (recrwsur2[cnt4] == 2) recrwident2[cnt4] = recrwident2[cnt4] + "R";
-													if (recrwsur2[cnt4] == 3) recrwident2[cnt4] = recrwident2[cnt4] + "C";
-													if (recrwsur2[cnt4] == 4) recrwident2[cnt4] = recrwident2[cnt4] + "W";
-													if (recrwsur2[cnt4] == 5) recrwident2[cnt4] = recrwident2[cnt4] + "A";
-													if (recrwsur2[cnt4] == 6) recrwident2[cnt4] = recrwident2[cnt4] + "B";
+													if (recrwdesig2[cnt4] == 1) recrwident2[cnt4] = recrwident2[cnt4] + "L";
+													if (recrwdesig2[cnt4] == 2) recrwident2[cnt4] = recrwident2[cnt4] + "R";
+													if (recrwdesig2[cnt4] == 3) recrwident2[cnt4] = recrwident2[cnt4] + "C";
+													if (recrwdesig2[cnt4] == 4) recrwident2[cnt4] = recrwident2[cnt4] + "W";
+													if (recrwdesig2[cnt4] == 5) recrwident2[cnt4] = recrwident2[cnt4] + "A";
+													if (recrwdesig2[cnt4] == 6) recrwident2[cnt4] = recrwident2[cnt4] + "B";
 
 													//ILS idents of both runway ends
 													recrwils1[cnt4] = getICAO((int)getVal(blockoffset + 0xC, 0x4), false);
